@@ -209,10 +209,11 @@ namespace BelneVan.Classes {
                     Boolean res = bootloader.ConnectController();
                     WizardTab wt_result = wizardDialogs[wizardIndex] as WizardTab;
                     ArrayList alObj = new ArrayList();
-                    res = bootloader.StartBootloaderNET();
-                    // Waits until the bootloader has a serial ID so the file page can show it.
-                    while(String.IsNullOrEmpty(bootloader.SerialID)) {
+                    // Waits until a connected controller has sent its serial ID, so that the file
+                    // page can show it and the boot command cannot cut off the command-70 exchange.
+                    while(res && String.IsNullOrEmpty(bootloader.SerialID)) {
                     }
+                    res = bootloader.StartBootloaderNET();
                         // The receiving page reads these items by position: version with serial,
                         // bootloader version, start result, controller type.
                         alObj.Add(bootloader.m_strMainVersion + " SN:" + bootloader.SerialID);
@@ -276,6 +277,7 @@ namespace BelneVan.Classes {
                 alObj.Add(m_strResult);
                 alObj.Add(m_OK);
                 wt.SetValues(alObj);
+                Report.addRecord(bootloader.SerialID, m_strResult);
             }
             return true;
         }

@@ -60,11 +60,12 @@ namespace BelneVan
         public string m_strMainVersion = string.Empty;
         public string m_strBLVersion = string.Empty;
 
-        int m_CTRLType = 0;
+        // Set on the communication thread and waited for on the caller's.
+        volatile int m_CTRLType = 0;
         int m_CTRLFWver = 0;
         int m_CTRLFWbuild = 0;
         uint m_CTRLserialn = 0;
-        string m_CTRLserialid = "";
+        volatile string m_CTRLserialid = "";
 
         DraviZa.PCMsgBuilder pcMsgBuilder = new DraviZa.PCMsgBuilder();
 
@@ -286,8 +287,17 @@ namespace BelneVan
             {
                 TCPconnect();
                 // Waits for ProcessMsg13, which runs on the communication thread, to set the type.
-                // If no reply ever arrives this loop never ends.
-                while (m_CTRLType == 0) { Thread.Sleep(1);  }
+                // A controller that gives no reply within 5 s, resends included, is not reachable.
+                DateTime timeout = DateTime.Now.AddSeconds(5);
+                while (m_CTRLType == 0)
+                {
+                    if (DateTime.Now > timeout)
+                    {
+                        TCPDisconnect();
+                        throw new BootloaderException("Controller does not answer!", BootloaderException.CODES.TCPCommunicationFail, null);
+                    }
+                    Thread.Sleep(1);
+                }
 
                 if (m_CTRLType == 20 || m_CTRLType == 21 || m_CTRLType == 22 || m_CTRLType == 55)
                     connected = true;

@@ -246,33 +246,28 @@ namespace BelneVan
                         }
                     }
 
-                    if (n > 0)
+                    while (n > 0)
                     {
                         int rcv;
                         // parsing bytes with receiver
                         rcv = m_mesrec.parse(buffer, n);
 
-                        // checks if parsed data is valid
-                        if (rcv == 0)
+                        if (m_message.ID == PCTCPMsg.ID2int('S', 'W'))
                         {
-                            if (m_message.ID == PCTCPMsg.ID2int('S', 'W'))
-                            {
-                                ProcessSWPacket();
-                            }
-                            else if (m_message.ID == PCTCPMsg.ID2int('F', 'U'))
-                            {
-                                ProcessFUPacket();
-                            }
-                            // The handler has already run and may have staged a reply, so the
-                            // parser is reset for the next frame.
-                            m_mesrec.unblock();
+                            ProcessSWPacket();
                         }
-                        else
-                        { 
-                            // droped receiving buffer
+                        else if (m_message.ID == PCTCPMsg.ID2int('F', 'U'))
+                        {
+                            ProcessFUPacket();
                         }
+                        // The handler has already run and may have staged a reply, so the
+                        // parser is reset for the next frame.
+                        m_mesrec.unblock();
 
-                        n = 0;
+                        // The parser stops at the end of a frame, so the rcv bytes it leaves are
+                        // the start of the next one, parsed in the next pass.
+                        Array.Copy(buffer, n - rcv, buffer, 0, rcv);
+                        n = rcv;
                     }
 
                     if (fReconn)

@@ -93,23 +93,22 @@ namespace DraviZa
                 else if (state == 7)
                 {
                     // collect all data bytes
-                    if (c_bytes < (len - 10))
-                    {
-                        m_tcpmsg.setData(data[i], c_bytes++);
-                    }
-                    else
-                    {
-                        state = 8;
-                        c_bytes = 0;
-                        // State 8 ignores input until unblock, so the message stays unchanged
-                        // while its handler runs.
-                        break;
-                    }
+                    m_tcpmsg.setData(data[i], c_bytes++);
                 }
                 else
                 {
                 }
                 i++;
+                // The frame is complete with its last data byte, or with the header when it has
+                // none, so the bytes after it are left for the next frame.
+                if (state == 7 && c_bytes >= (len - 10))
+                {
+                    state = 8;
+                    c_bytes = 0;
+                    // State 8 ignores input until unblock, so the message stays unchanged
+                    // while its handler runs.
+                    break;
+                }
             }
             return rc;
         }

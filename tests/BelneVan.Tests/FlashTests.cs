@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -132,6 +133,46 @@ namespace BelneVan.Tests
             Assert.False(bootloader.ConnectController());
             BootloaderException ex = Assert.Throws<BootloaderException>(() => bootloader.StartBootloaderNET());
             Assert.Equal(BootloaderException.CODES.BLGetVersion, ex.Code);
+        }
+
+        [Fact]
+        public void ControllerThatNeverAnswersIsNotWaitedForEver()
+        {
+            using (new OneReplyController())
+            {
+                Bootloader bootloader = new Bootloader { IPAddr = "127.0.0.1", Password = "1234" };
+                BootloaderException ex = null;
+
+                Assert.True(Task.Run(() => ex = Assert.Throws<BootloaderException>(() => bootloader.ConnectController()))
+                    .Wait(TimeSpan.FromSeconds(30)), "Connect hangs");
+                Assert.Equal(BootloaderException.CODES.TCPCommunicationFail, ex.Code);
+            }
+        }
+
+        [Fact]
+        public void ControllerWithoutSerialIdIsShownWithoutIt()
+        {
+            // Only serial 9999999 makes the program ask for the serial ID.
+            using (new OneReplyController(OneReplyController.Info(55, 1234567)))
+            {
+                Window window = new Window();
+                window.Connect("127.0.0.1", "1234");
+
+                Assert.Equal("File selection", window.Pages.SelectedTab.Text);
+                Assert.Contains(window.Page(1).Controls.OfType<Label>(), label => label.Text.StartsWith("Controller: GCC") && label.Text.EndsWith("SN:"));
+            }
+        }
+
+        [Fact]
+        public void RepliesThatArriveInOneReadAreBothTaken()
+        {
+            using (new OneReplyController(OneReplyController.Info(20, 9999999), OneReplyController.SerialId("ACX000002")))
+            {
+                Bootloader bootloader = new Bootloader { IPAddr = "127.0.0.1", Password = "1234" };
+
+                Assert.True(bootloader.ConnectController());
+                Wait.For(() => bootloader.SerialID == "ACX000002", 10);
+            }
         }
 
         [Fact]

@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using DraviZa;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -52,6 +56,69 @@ namespace BelneVan.Tests
         {
             process.Kill();
             process.WaitForExit();
+        }
+    }
+
+    /// <summary>
+    /// A controller on 127.0.0.1 TCP 9000 for one connection: it answers the first frame with the
+    /// given bytes in one write, and nothing after that.
+    /// </summary>
+    sealed class OneReplyController : IDisposable
+    {
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 9000);
+        TcpClient client;
+
+        public OneReplyController(params PCMsg[] replies)
+        {
+            byte[] bytes = replies.SelectMany(Frame).ToArray();
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    client = listener.AcceptTcpClient();
+                    NetworkStream ns = client.GetStream();
+                    byte[] buffer = new byte[4096];
+                    ns.Read(buffer, 0, buffer.Length);
+                    ns.Write(bytes, 0, bytes.Length);
+                    while (ns.Read(buffer, 0, buffer.Length) > 0) { }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        static byte[] Frame(PCMsg msg)
+        {
+            msg.SetCRC();
+            PCTCPMsg tcp = new PCTCPMsg();
+            tcp.setID("SW");
+            tcp.addData(msg, msg.Len);
+            return ((byte[])tcp).Take(tcp.Len).ToArray();
+        }
+
+        /// <summary>The function 13 info reply, laid out as Bootloader.ProcessMsg13 reads it.</summary>
+        public static PCMsg Info(byte ctrlType, uint serial)
+        {
+            PCMsg info = new PCMsg(13, 2);
+            info.AllocDataSpace(100);
+            info.SetData(ctrlType, 70);
+            info.SetData(new byte[] { (byte)(serial >> 24), (byte)(serial >> 16), (byte)(serial >> 8), (byte)serial }, 74, 4);
+            return info;
+        }
+
+        public static PCMsg SerialId(string id)
+        {
+            PCMsg reply = new PCMsg(70, 2);
+            reply.AllocDataSpace(17);
+            reply.SetData(System.Text.Encoding.ASCII.GetBytes(id), 8, id.Length);
+            return reply;
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            if (client != null)
+                client.Close();
         }
     }
 

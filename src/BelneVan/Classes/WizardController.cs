@@ -211,7 +211,9 @@ namespace BelneVan.Classes {
                     ArrayList alObj = new ArrayList();
                     // Waits until a connected controller has sent its serial ID, so that the file
                     // page can show it and the boot command cannot cut off the command-70 exchange.
-                    while(res && String.IsNullOrEmpty(bootloader.SerialID)) {
+                    // A controller that gives none within 5 s is shown without it.
+                    DateTime timeout = DateTime.Now.AddSeconds(5);
+                    while(res && String.IsNullOrEmpty(bootloader.SerialID) && DateTime.Now < timeout) {
                     }
                     res = bootloader.StartBootloaderNET();
                         // The receiving page reads these items by position: version with serial,

@@ -29,9 +29,10 @@ namespace BelneVan
         volatile private bool _stopme = false;
         /// <summary>
         /// Set true when wr_buffer holds a frame not yet written. CommMain writes it and clears the
-        /// flag, so only one frame is staged at a time.
+        /// flag, so only one frame is staged at a time. Staging and the resend take the lock on
+        /// wr_buffer, so a frame is never staged half-copied or by two threads at once.
         /// </summary>
-        private bool _fWriteReady = false;
+        volatile private bool _fWriteReady = false;
 
         private byte[] wr_buffer = new byte[4096];
         private int wr_count = 0;
@@ -74,27 +75,30 @@ namespace BelneVan
 
             if (_client.Connected == false) return;
 
-            // Wait for CommMain to send the previous frame so it is not overwritten halfway
-            // through.
-            while (_fWriteReady)
+            lock (wr_buffer)
             {
-                System.Threading.Thread.Sleep(1);
-                if (i++ >= 20) return;
+                // Wait for CommMain to send the previous frame so it is not overwritten halfway
+                // through.
+                while (_fWriteReady)
+                {
+                    System.Threading.Thread.Sleep(1);
+                    if (i++ >= 20) return;
+                }
+
+                if (cnt > wr_buffer.Length)
+                { 
+                    return;
+                }
+
+                wr_count = cnt;
+
+                for (int j = 0; j < wr_count; j++)
+                {
+                    wr_buffer[j] = data[j];
+                }
+
+                _fWriteReady = true;
             }
-
-            if (cnt > wr_buffer.Length)
-            { 
-                return;
-            }
-
-            wr_count = cnt;
-
-            for (int j = 0; j < wr_count; j++)
-            {
-                wr_buffer[j] = data[j];
-            }
-
-            _fWriteReady = true;
         }
         
         
@@ -235,7 +239,7 @@ namespace BelneVan
                                 {
                                     // There has been no reply for about 2 s after a send, so the
                                     // last frame in wr_buffer is staged again.
-                                    _fWriteReady = true;
+                                    lock (wr_buffer) _fWriteReady = true;
                                 }
                                 _timeout = 0;
                             }
@@ -285,12 +289,16 @@ namespace BelneVan
                         }
                     }
                 }// while
-                // Reset so that a later CommMain call on the same object runs the loop again.
-                _stopme = false;
             }
             catch (Exception e)
             {
                 e.ToString();
+            }
+            finally
+            {
+                // Reset, also when a read or write threw, so that a later CommMain call on the
+                // same object runs the loop again.
+                _stopme = false;
             }
         }
 

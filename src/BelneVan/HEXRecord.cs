@@ -163,22 +163,24 @@ namespace BelneVan
             System.IO.StreamReader sr;
             string readline;
 
-            sr = new System.IO.StreamReader(hexfname);
-            hexLines = new System.Collections.ArrayList();
-
-            // Read first line which is line counter and skip it
-            if ((readline = sr.ReadLine()) == null)
+            using (sr = new System.IO.StreamReader(hexfname))
             {
-                throw new Exception("Wrong file!");
-            }
+                hexLines = new System.Collections.ArrayList();
 
-            // Read and parse all lines
-            while ((readline = sr.ReadLine()) != null)
-            {
-                // Every remaining line must be a valid record; any other line throws.
-                hexLines.Add(HEXRecord.Parse(readline));
+                // Read first line which is line counter and skip it
+                if ((readline = sr.ReadLine()) == null)
+                {
+                    throw new Exception("Wrong file!");
+                }
+
+                // Read and parse all lines
+                while ((readline = sr.ReadLine()) != null)
+                {
+                    // Every remaining line must be a valid record; any other line throws.
+                    hexLines.Add(HEXRecord.Parse(readline));
+                }
+                sr.Close();
             }
-            sr.Close();
         }
 
         public int
@@ -220,9 +222,8 @@ namespace BelneVan
                 // Read written file into HexLines for comparison
                 while (sr.Read(buffer, 0, 24) > 0)
                 {
-                    // Every entry refers to the same buffer array, so all entries end up holding
-                    // the last bytes read.
-                    hexLines.Add(buffer);
+                    // Each entry gets its own copy, as the buffer is read into again.
+                    hexLines.Add(buffer.Clone());
                 }
             }
         }
@@ -308,9 +309,8 @@ namespace BelneVan
 
                     case 0x04:
                         // Extended linear address: the two data bytes are the upper 16 bits, so
-                        // the value must be used shifted into the high half. Here it is combined
-                        // without a shift.
-                        address_H = ((uint)rec.data[0] << 8) | rec.data[1];
+                        // the value is shifted into the high half.
+                        address_H = ((uint)rec.data[0] << 24) | ((uint)rec.data[1] << 16);
                         break;
 
                     case 0x01:

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using DraviZa;
@@ -69,6 +70,19 @@ namespace BelneVan.Tests
             Assert.Equal(9, record.CopyToBuffer(ref buffer, 1, 40));
             Assert.Equal(new byte[] { 0, 4, 0x00, 0x10, 0x00, 1, 0xA2, 0xB3, 0xC4, 0xD2, 0, 0 }, buffer);
             Assert.Throws<Exception>(() => record.CopyToBuffer(ref buffer, 0, 8));
+        }
+
+        [Fact]
+        public void ExtendedLinearAddressIsTheUpperHalf()
+        {
+            string path = Path.Combine(StandIn.TempFolder(), "fw.hex");
+            File.WriteAllLines(path, new[] { "ACC firmware", ":020000040001F9", ":0400000001020304F2", ":00000001FF" });
+            HEXFile file = new HEXFile();
+            file.LoadHexFile(path);
+            byte[] segment = new byte[64];
+
+            new HEXBuffer(file).CopySegment(ref segment, 0, 0x10000 / 64);
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, segment.Take(4));
         }
 
         [Fact]

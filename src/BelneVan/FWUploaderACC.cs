@@ -45,30 +45,35 @@ namespace BelneVan
             // UploadEndEvent is not raised in that case.
             sp.Open();
 
-            hexFile = new HEXFile ();
-            hexFile.LoadHexFile(hexfname);
-
-            // create hexBuffer
-            hexBuffer = new HEXBuffer (hexFile);
-
-            for(int i=0; i<hexBuffer.SegmentsNum; i++)
+            try
             {
-            	send_buf[0] = 0x00;
-                    // Big-endian 24-bit address in bytes 1–3; segment 3 with segment size 64 gives
-                    // 192 = 00 00 C0. Byte 4 is never written and stays 0.
-                    addr = i * hexBuffer.SegmentSize;
-                    send_buf[1] = (byte)((addr >> 16) & 0xFF);
-                    send_buf[2] = (byte)((addr >> 8) & 0xFF);
-                    send_buf[3] = (byte)(addr & 0xFF);
+                hexFile = new HEXFile ();
+                hexFile.LoadHexFile(hexfname);
 
-                    // packet data and length
-                    send_buf[5] = (byte)(hexBuffer.CopySegment(ref send_buf, 5, i));
+                // create hexBuffer
+                hexBuffer = new HEXBuffer (hexFile);
 
-                    // Byte 5 holds CopySegment's return value, written after the copy.
-                    sp.Write(send_buf, 0, 69);
+                for(int i=0; i<hexBuffer.SegmentsNum; i++)
+                {
+                	send_buf[0] = 0x00;
+                        // Big-endian 24-bit address in bytes 1–3; segment 3 with segment size 64 gives
+                        // 192 = 00 00 C0.
+                        addr = i * hexBuffer.SegmentSize;
+                        send_buf[1] = (byte)((addr >> 16) & 0xFF);
+                        send_buf[2] = (byte)((addr >> 8) & 0xFF);
+                        send_buf[3] = (byte)(addr & 0xFF);
+
+                        // packet data from byte 5, and its checksum in byte 4
+                        send_buf[4] = (byte)(hexBuffer.CopySegment(ref send_buf, 5, i));
+
+                        sp.Write(send_buf, 0, 69);
+                }
             }
-
-            sp.Close();            
+            finally
+            {
+                // The port is freed also when the file cannot be loaded or a write fails.
+                sp.Close();
+            }
 
             upload_args = new UploadEndEventArgs ("Updated succesfully!", true, "ACC");
             UploadEndEvent (this, upload_args);

@@ -138,8 +138,8 @@ namespace BelneVan
             get
             {
                 // The firmware version is sent in hundredths, for example 123 with build 4 shows
-                // as 1.23.4.
-                return ((m_CTRLFWver / 100.0).ToString("#0.00") + "." + m_CTRLFWbuild.ToString());
+                // as 1.23.4, with a dot in any culture.
+                return ((m_CTRLFWver / 100.0).ToString("#0.00", System.Globalization.CultureInfo.InvariantCulture) + "." + m_CTRLFWbuild.ToString());
             }
         }
 
@@ -541,7 +541,7 @@ namespace BelneVan
                     // Formatting FW version number
                     m_strMainVersion =
                         "Controller: " + CtrlType + "     Firmware version: " 
-                        + ((m_CTRLFWver / 100.0).ToString("#0.00"));
+                        + ((m_CTRLFWver / 100.0).ToString("#0.00", System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else
                 {
@@ -619,7 +619,7 @@ namespace BelneVan
                 {
                     // Formatting FW version number
                     m_strMainVersion =
-                        "Controller: " + CtrlType + "     Firmware version: " + ((m_CTRLFWver / 100.0).ToString("#0.00"))
+                        "Controller: " + CtrlType + "     Firmware version: " + ((m_CTRLFWver / 100.0).ToString("#0.00", System.Globalization.CultureInfo.InvariantCulture))
                             + "." + m_CTRLFWbuild.ToString();
                 }
                 else
@@ -649,12 +649,16 @@ namespace BelneVan
             string readline;
             bool ok_fw = false;
 
+            // A path with no file behind it, such as a mistyped one, is no firmware file.
+            if (!File.Exists(fname))
+                return (false);
+
             sr = new System.IO.StreamReader(fname);
 
             if ((readline = sr.ReadLine()) != null)
             {
-                // The first line must hold at least three characters, or Substring throws.
-                string tmpS = readline.Substring(0, 3);
+                // A first line shorter than three characters matches no type.
+                string tmpS = readline.Substring(0, Math.Min(3, readline.Length));
 
                 if (m_CTRLType == 20 && tmpS == "ACX")
                 {

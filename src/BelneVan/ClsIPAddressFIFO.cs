@@ -155,8 +155,11 @@ namespace BelneVan
                     for (int i = 0; i < sub_keys.Length; i++)
                     {
                         // CreateSubKey opens each level, or creates it if it is absent, so the
-                        // first save builds the whole key path.
+                        // first save builds the whole key path. Each level is closed once the
+                        // next is open.
+                        Microsoft.Win32.RegistryKey parent = key;
                         key = key.CreateSubKey(sub_keys[i]);
+                        parent.Close();
                     }
 
                     // Only the ten newest addresses are written, which matches the limit used by

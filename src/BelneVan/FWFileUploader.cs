@@ -70,7 +70,7 @@ namespace BelneVan
             int crc = Crc16(0,
                 Encoding.ASCII.GetBytes("JMHCXJKUPWBL"), 12);
 
-            using (FileStream file = new System.IO.FileStream (fname, FileMode.Open))
+            using (FileStream file = new System.IO.FileStream (fname, FileMode.Open, FileAccess.Read))
             {
                 m_fwData = new byte [file.Length];
                 file.Read(m_fwData, 0, m_fwData.Length);
@@ -357,6 +357,9 @@ namespace BelneVan
                         m_transfer_block[3] = 0x00;	// offset
                         m_transfer_block[4] = 0x00;	// offset
                         m_transfer_block[5] = 0x00;	// pocet Byte dat v bloku
+                        m_transfer_block[6] = 0x00;
+                        m_transfer_block[7] = 0x00;
+                        m_transfer_block[8] = 0x00;
 
                         upload_state = 2;
 

@@ -122,11 +122,11 @@ namespace BelneVan
                 }
             }
             
+            sendClient.Close();
             if (retry_count == 0)
             {
                 throw new BootloaderException("BL Get version failed!", BootloaderException.CODES.BLGetVersion, null);
             }
-            sendClient.Close();
 
             return "Bootloader version: " + rcv_buf[1].ToString() + "." + rcv_buf[2].ToString();
         }

@@ -493,8 +493,7 @@ namespace DraviZa
                     }
                 }
                 buffer.Append("] CRC=");
-                // The text always shows CRC=0, not the stored CRC byte.
-                buffer.Append("0");
+                buffer.Append(Crc);
             }
             else
             {

@@ -184,6 +184,7 @@ namespace BelneVan.Tests
                 Assert.True(bootloader.StartBootloaderNET());
 
                 Assert.False(bootloader.VerifyFirmwareFile(GccFirmware()));
+                Assert.False(bootloader.VerifyFirmwareFile(Path.Combine(StandIn.TempFolder(), "missing.acx")));
             }
         }
     }

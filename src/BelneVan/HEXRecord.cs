@@ -179,7 +179,6 @@ namespace BelneVan
                     // Every remaining line must be a valid record; any other line throws.
                     hexLines.Add(HEXRecord.Parse(readline));
                 }
-                sr.Close();
             }
         }
 

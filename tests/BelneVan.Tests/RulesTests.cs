@@ -101,11 +101,8 @@ namespace BelneVan.Tests
         {
             Bootloader bootloader = new Bootloader();
             MethodInfo processInfo = typeof(Bootloader).GetMethod("ProcessMsg13", BindingFlags.NonPublic | BindingFlags.Instance);
-            PCMsg info = new PCMsg(13, 2);
-            info.AllocDataSpace(100);
-            info.SetData(20, 70);
+            PCMsg info = OneReplyController.Info(20, 9999999);
             info.SetData(0xC0, 96);
-            info.SetData(new byte[] { 0x00, 0x98, 0x96, 0x7F }, 74, 4);
 
             PCMsg next = (PCMsg)processInfo.Invoke(bootloader, new object[] { info });
             Assert.Equal("GCC", bootloader.CtrlType);

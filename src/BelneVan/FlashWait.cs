@@ -27,7 +27,7 @@ namespace BelneVan {
                 //Create new thread
                 workThreadStart = new ThreadStart(Task);
                 workThread = new Thread(workThreadStart);
-                workThread.Name = "FalshWait";
+                workThread.Name = "FlashWait";
                 //Start
                 workThread.Start();
             }

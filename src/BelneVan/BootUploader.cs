@@ -1,6 +1,0 @@
-using System.Windows.Forms;
-using System.Net.Sockets;
-
-namespace BelneVan
-{
-}

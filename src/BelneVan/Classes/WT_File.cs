@@ -43,14 +43,14 @@ namespace BelneVan.Classes
             lbCaption.Font = new Font(lbCaption.Font.FontFamily, 10, FontStyle.Bold);
             lbCaption.AutoSize = true;
             lbCaption.Top = 30;
-            lbCaption.Left = 150;
+            lbCaption.Left = GUI_LEFT_ALIGNMENT;
 
             // lbControllerInfo
             lbControllerInfo = new Label();
             lbControllerInfo.Text = "System ACX fw version X.XX";
             lbControllerInfo.AutoSize = true;
             lbControllerInfo.Top = lbCaption.Top + lbCaption.Height + 15;
-            lbControllerInfo.Left = 150;
+            lbControllerInfo.Left = GUI_LEFT_ALIGNMENT;
 
             // lbBootloaderInfo
             lbBootloaderInfo = new Label();
@@ -63,7 +63,7 @@ namespace BelneVan.Classes
             lbFile = new Label();
             lbFile.Text = "Firmware file:";
             lbFile.Top = lbBootloaderInfo.Top + lbBootloaderInfo.Height + 15;
-            lbFile.Left = 150;
+            lbFile.Left = GUI_LEFT_ALIGNMENT;
             lbFile.Width = 330;
 
             // tbFilePath
@@ -71,7 +71,7 @@ namespace BelneVan.Classes
             tbFilePath.Name = "tbFilePath";
             tbFilePath.Text = "";
             tbFilePath.Top = lbFile.Top + lbFile.Height + 2;
-            tbFilePath.Left = 150;
+            tbFilePath.Left = GUI_LEFT_ALIGNMENT;
             tbFilePath.Width = 220;
 
             // btBrowse

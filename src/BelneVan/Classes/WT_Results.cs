@@ -21,12 +21,12 @@ namespace BelneVan.Classes {
             this.lbCaption.Font = new Font(lbCaption.Font.FontFamily, 10, FontStyle.Bold);
             this.lbCaption.AutoSize = true;
             this.lbCaption.Top = 30;
-            this.lbCaption.Left = 150;
+            this.lbCaption.Left = GUI_LEFT_ALIGNMENT;
             this.lbResults = new Label();
             this.lbResults.Text = "Upload:";
             this.lbResults.Top = lbCaption.Top + lbCaption.Height + 20;
             this.lbResults.AutoSize = true;
-            this.lbResults.Left = 150;
+            this.lbResults.Left = GUI_LEFT_ALIGNMENT;
             this.Controls.AddRange(new Control[] { lbCaption, lbResults });
 
             this.previousButton.Text = "Back";

@@ -38,12 +38,12 @@ namespace BelneVan.Classes
             lbCaption.Font = new Font(lbCaption.Font.FontFamily, 10, FontStyle.Bold);
             lbCaption.AutoSize = true;
             lbCaption.Top = 30;
-            lbCaption.Left = 150;
+            lbCaption.Left = GUI_LEFT_ALIGNMENT;
 
             lbControllerInfo.Text = "System ACX fw version X.XX";
             lbControllerInfo.AutoSize = true;
             lbControllerInfo.Top = lbCaption.Top + lbCaption.Height + 15;
-            lbControllerInfo.Left = 150;
+            lbControllerInfo.Left = GUI_LEFT_ALIGNMENT;
 
             lbBootloaderInfo.Text = "Bootloader version Y.YY";
             lbBootloaderInfo.AutoSize = true;

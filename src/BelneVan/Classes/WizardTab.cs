@@ -10,7 +10,7 @@ namespace BelneVan.Classes
     /// </summary>
     public class WizardTab : TabPage, IWizardDialog
     {
-        protected const int GUI_LEFT_ALLIGMENT = 150;
+        protected const int GUI_LEFT_ALIGNMENT = 150;
 
         protected Button previousButton;
         protected Button nextButton;

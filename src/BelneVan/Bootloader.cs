@@ -54,7 +54,7 @@ namespace BelneVan
         System.Threading.ThreadStart commStart;
 
 
-        string m_strIPAdrress = string.Empty;
+        string m_strIPAddress = string.Empty;
         string m_strPassword = string.Empty;
         string m_strFilePath = string.Empty;
         public string m_strMainVersion = string.Empty;
@@ -85,8 +85,8 @@ namespace BelneVan
 
         public string IPAddr
         {
-            get { return m_strIPAdrress; }
-            set { m_strIPAdrress = value; }
+            get { return m_strIPAddress; }
+            set { m_strIPAddress = value; }
         }
 
         public string Password
@@ -178,7 +178,7 @@ namespace BelneVan
             bool StartBootloader = false;
 
             // Set IP address 
-            if (m_strIPAdrress == String.Empty)
+            if (m_strIPAddress == String.Empty)
             {
                 throw new Exception("IP address not defined!");
             }
@@ -225,7 +225,7 @@ namespace BelneVan
                     // Connected to controller, let's start bootloader...
                     fwu = new FWUploaderACX();
 
-                    fwu.SetAddress(m_strIPAdrress);
+                    fwu.SetAddress(m_strIPAddress);
 
                     GetBLVersion();
 
@@ -277,7 +277,7 @@ namespace BelneVan
         {
             bool connected = false;
 
-            if (m_strIPAdrress == String.Empty)
+            if (m_strIPAddress == String.Empty)
             {
                 throw new Exception("IP address not defined!");
             }
@@ -347,7 +347,7 @@ namespace BelneVan
             {
                 // Controllers are reached over TCP on port 9000.
                 tport = 9000;
-                ipa = IPAddress.Parse(m_strIPAdrress);
+                ipa = IPAddress.Parse(m_strIPAddress);
                 
                 // Start communication
                 tcpClient = new MideNexTcpClient(ipa, tport);
@@ -443,7 +443,7 @@ namespace BelneVan
             // Set the HEX file to the uploader
             fwu.setHexFile(this.m_strFilePath);
 
-            fwu.SetAddress(this.m_strIPAdrress);
+            fwu.SetAddress(this.m_strIPAddress);
 
             // Start the upload, which is a blocking ... so it has to be
             // done in a thread
@@ -495,7 +495,7 @@ namespace BelneVan
         {
             fwu = new FWUploaderACX();
 
-            fwu.SetAddress(this.m_strIPAdrress);
+            fwu.SetAddress(this.m_strIPAddress);
         }
 
         public string GetBLVersion()

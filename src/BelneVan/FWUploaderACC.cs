@@ -13,7 +13,7 @@ namespace BelneVan
         {
         }
 
-        #region IFWUploader Members
+        #region FWUploader Members
 
         public override event UploadEndEventHandler UploadEndEvent;
 

@@ -17,7 +17,7 @@ namespace BelneVan
         }
         byte[] addr = new byte[]{203, 0, 113, 10}; //964 (25.8.2010)
 
-        #region IFWUploader Members
+        #region FWUploader Members
 
         public override event UploadEndEventHandler UploadEndEvent;
 

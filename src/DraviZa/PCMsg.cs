@@ -8,13 +8,13 @@ namespace DraviZa
     /// </summary>
     public static class ArrayExtensions
     {
-        public static void Init<T>(this T[] array, T defaultVaue)
+        public static void Init<T>(this T[] array, T defaultValue)
         {
             if (array == null)
                 return;
 
             for (var i = 0; i < array.Length; ++i)
-                array[i] = defaultVaue;
+                array[i] = defaultValue;
         }
     }
 

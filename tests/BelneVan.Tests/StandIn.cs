@@ -175,7 +175,7 @@ namespace BelneVan.Tests
         public void Connect(string address, string password)
         {
             Click(Find("bt_ethernet"));
-            Page(0).Controls.Find("tbIP", false)[0].Text = address;
+            Page(0).Controls.Find("cbIP", false)[0].Text = address;
             Page(0).Controls.Find("tbPassword", false)[0].Text = password;
             Assert.True(Task.Run(() => Click(Page(0).NavigateNext)).Wait(TimeSpan.FromSeconds(30)), "Connect hangs");
         }

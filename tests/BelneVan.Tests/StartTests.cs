@@ -23,7 +23,7 @@ namespace BelneVan.Tests
             window.Click(window.Find("bt_ethernet"));
 
             Assert.Equal("Connection values", window.Pages.SelectedTab.Text);
-            ComboBox addresses = (ComboBox)window.Page(0).Controls.Find("tbIP", false)[0];
+            ComboBox addresses = (ComboBox)window.Page(0).Controls.Find("cbIP", false)[0];
             Assert.Equal("127.0.0.5", addresses.Items[0]);
         }
     }

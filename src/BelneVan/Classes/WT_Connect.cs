@@ -10,7 +10,7 @@ namespace BelneVan.Classes
     {
         //UI elements
         Label lbIP;
-        ComboBox tbIP;
+        ComboBox cbIP;
 
         Label lbPassword;
         TextBox tbPassword;
@@ -28,22 +28,22 @@ namespace BelneVan.Classes
         {
             //new instance of elements
             lbIP = new Label();
-            tbIP = new ComboBox();
+            cbIP = new ComboBox();
 
             //properties
             lbIP.Text = "IP Address:";
             lbIP.Top = 30;
             lbIP.Left = 200;
 
-            tbIP.Name = "tbIP";
-            tbIP.Text = string.Empty;
-            tbIP.Top = lbIP.Top + lbIP.Height + 5;
-            tbIP.Left = lbIP.Left;
-            tbIP.Width = 220;
+            cbIP.Name = "cbIP";
+            cbIP.Text = string.Empty;
+            cbIP.Top = lbIP.Top + lbIP.Height + 5;
+            cbIP.Left = lbIP.Left;
+            cbIP.Width = 220;
 
             lbPassword = new Label();
             lbPassword.Text = "Password:";
-            lbPassword.Top = tbIP.Top + tbIP.Height + 20;
+            lbPassword.Top = cbIP.Top + cbIP.Height + 20;
             lbPassword.Left = 200;
 
             tbPassword = new TextBox();
@@ -67,12 +67,12 @@ namespace BelneVan.Classes
 
             finishButton.Text = "Cancel";
 
-            this.Controls.AddRange(new Control[] { lbIP, tbIP});
+            this.Controls.AddRange(new Control[] { lbIP, cbIP});
         }
 
         private void check_data(object sender, System.EventArgs e)
         {
-            if(tbIP.Text == string.Empty || tbPassword.Text == string.Empty) sender = null;
+            if(cbIP.Text == string.Empty || tbPassword.Text == string.Empty) sender = null;
         }
 
         private void tbPassword_Click(object sender, System.EventArgs e)
@@ -97,7 +97,7 @@ namespace BelneVan.Classes
         {
             string retValue;
 
-            // name must equal a control's Name on this page ("tbIP" or "tbPassword"). Child
+            // name must equal a control's Name on this page ("cbIP" or "tbPassword"). Child
             // controls are not searched, and no match makes [0] throw IndexOutOfRangeException.
             Control ctrl = this.Controls.Find (name, false) [0];
             retValue = ctrl.Text;
@@ -115,7 +115,7 @@ namespace BelneVan.Classes
             // repeated calls add duplicates.
             foreach (string str in al)
             {
-                tbIP.Items.Add (str);
+                cbIP.Items.Add (str);
             }
         }
     }

@@ -51,8 +51,7 @@ namespace BelneVan.Classes {
             }
             else {
                 this.lbResults.Text = al[0] as string;
-                bool noUploadState = (bool)al[1];
-                if (noUploadState) this.previousButton.Enabled = false;
+                if ((bool)al[1]) this.previousButton.Enabled = false;
             }
         }
     }

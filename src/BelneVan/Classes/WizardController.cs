@@ -188,7 +188,7 @@ namespace BelneVan.Classes {
 
                 // Index 1 validates the connect page. The address goes into the recent-address
                 // list before connecting, so it is kept even when the host is unreachable.
-                bootloader.IPAddr = wt.GetValue("tbIP") as string;
+                bootloader.IPAddr = wt.GetValue("cbIP") as string;
                 bootloader.Password = wt.GetValue("tbPassword") as string;
                 if (bootloader.IPAddr == String.Empty) {
                     MessageBox.Show("IP address must be specified!", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);

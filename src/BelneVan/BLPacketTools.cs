@@ -38,7 +38,7 @@ namespace BelneVan
                 index++;
             }
 
-            return (UInt16)(crc & 0xFFFF);
+            return (crc);
         }
 
         public int

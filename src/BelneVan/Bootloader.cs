@@ -49,7 +49,6 @@ namespace BelneVan
     {
         MideNexTcpClient tcpClient;
         DraviZa.PCMsg pcMsg;
-        DraviZa.PCTCPMsg pcTcpMsg;
         System.Threading.Thread commThread;
         System.Threading.ThreadStart commStart;
 
@@ -334,7 +333,6 @@ namespace BelneVan
         {
             IPAddress ipa;
             int tport;
-            byte[] outdata = new byte[512];
 
             // Close previous connections
             if (tcpClient != null )
@@ -362,10 +360,6 @@ namespace BelneVan
 
                 // Get the info
                 pcMsg = pcMsgBuilder.create_command(1, 11);
-                pcTcpMsg = new DraviZa.PCTCPMsg();
-                pcTcpMsg.setID('S', 'W');
-                pcTcpMsg.addData(pcMsg, (int)pcMsg.Len);
-                pcTcpMsg.State = 1;
 
                 // Send the message and process reply
                 tcpClient.SendMideNexMsg(pcMsg, new MideNexTcpClient.D_ProcessPCMSG(this.ProcessMsg13));
@@ -414,7 +408,7 @@ namespace BelneVan
 
             // Set the header
             tcpCmd.setID('S', 'W');
-            tcpCmd.addData(cmd, (int)cmd.Len);
+            tcpCmd.addData(cmd, cmd.Len);
             tcpCmd.State = 0;
 
 

@@ -41,9 +41,7 @@ namespace BelneVan
 
             // Addresses are stored as the 32-bit value built in AddAddress, so a stored value
             // above uint range makes ToUInt32 throw OverflowException.
-            ulong value = System.Convert.ToUInt32(m_arrIPs[index]);
-
-            return value;
+            return System.Convert.ToUInt32(m_arrIPs[index]);
         }
 
         // Return the string representation of the IP address
@@ -51,13 +49,10 @@ namespace BelneVan
         GetAddressOnIndex(int index)
         {
             ulong value = GetULAddressOnIndex(index);
-            System.Net.IPAddress addr;
 
             // IPAddress(long) reads the value in network order, so the value packed with byte 0 in
             // the low bits gives back the dotted string as it was entered.
-            addr = new System.Net.IPAddress((long)value);
-
-            return (addr.ToString());
+            return (new System.Net.IPAddress((long)value).ToString());
         }
 
         // Add a new IP address to the FIFO list. If it
@@ -74,7 +69,7 @@ namespace BelneVan
             {
                 IPAddress test;
 
-                test = new IPAddress((long)System.Convert.ToUInt32(m_arrIPs[i]));
+                test = new IPAddress(System.Convert.ToUInt32(m_arrIPs[i]));
                 if (ipa.Equals(test))
                 {
                     // Remove it from the list

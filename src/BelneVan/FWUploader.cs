@@ -46,7 +46,7 @@ namespace BelneVan
         public UInt16
         Type
         {
-            get { return ((ushort)(((ushort)(m_buffer[4]) << 8) | m_buffer[5])); }
+            get { return ((ushort)((m_buffer[4] << 8) | m_buffer[5])); }
             // Only the low byte is kept, so type values above 255 are cut to 8 bits.
             set { m_buffer[4] = 0; m_buffer[5] = (byte)value; }
         }

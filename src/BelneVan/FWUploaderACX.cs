@@ -87,7 +87,7 @@ namespace BelneVan
                 sendClient.Connect (m_address, 9001);
                 sendClient.DontFragment = true;			
             }
-            catch (SocketException se)
+            catch (SocketException)
             {
                 // The caller gets an empty string here, not an exception.
                 return string.Empty;
@@ -116,7 +116,7 @@ namespace BelneVan
                         break;
                     }
                 }
-                catch (SocketException se)
+                catch (SocketException)
                 {
                     --retry_count;
                 }
@@ -160,7 +160,7 @@ namespace BelneVan
                 sendClient.Connect (m_address, 9001);
                 sendClient.DontFragment = true;			
             }
-            catch (SocketException se)
+            catch (SocketException)
             {
                 upload_args = new UploadEndEventArgs ("BL UDP connection failed!", false, "ACX");
                 UploadEndEvent (this, upload_args);
@@ -194,7 +194,7 @@ namespace BelneVan
                         break;
                     }
                 }
-                catch (SocketException se)
+                catch (SocketException)
                 {
                     --retry_count;
                 }
@@ -214,7 +214,7 @@ namespace BelneVan
                 {
                     hex.LoadHexFile (hexfname);
                 }
-                catch (Exception se)
+                catch (Exception)
                 {
                     upload_args = new UploadEndEventArgs ("File is not correct firmware file!", false, "ACX");
                     UploadEndEvent (this, upload_args);
@@ -279,7 +279,7 @@ namespace BelneVan
                                 break;
                             }
                         }
-                        catch (SocketException se)
+                        catch (SocketException)
                         {
                             --retry_count;
                             // Each timeout doubles the wait before reading, so the five attempts

@@ -31,7 +31,7 @@ namespace BelneVan {
                 //Start
                 workThread.Start();
             }
-            catch (Exception ex) {
+            catch (Exception) {
             }
         }
 
@@ -40,7 +40,7 @@ namespace BelneVan {
                 if (workThread != null) {
                 }
             }
-            catch (Exception ex) {
+            catch (Exception) {
             }
         }
 

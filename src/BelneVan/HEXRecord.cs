@@ -46,7 +46,6 @@ namespace BelneVan
             // Fixed offsets into an Intel HEX line: index 0 is the ':' mark, then LL AAAA TT, then
             // the data bytes and the checksum.
             byte[] txt = System.Text.ASCIIEncoding.ASCII.GetBytes(line);
-            byte[] num = new byte[40];
 
             rec.len = txt2byte(txt[1], txt[2]);
             rec.address = ((UInt32)txt2byte(txt[3], txt[4]) << 8) | txt2byte(txt[5], txt[6]);
@@ -71,7 +70,6 @@ namespace BelneVan
             // Take the string and put it into HEX struct
             line = line.ToUpper();
             byte[] txt = System.Text.ASCIIEncoding.ASCII.GetBytes(line);
-            byte[] num = new byte[40];
 
             len = txt2byte(txt[1], txt[2]);
             address = ((UInt32)txt2byte(txt[3], txt[4]) << 8) | txt2byte(txt[5], txt[6]);

@@ -112,12 +112,12 @@ namespace BelneVan
             tcp.setID('S', 'W');
             // msg.Len is the PowerCom frame length, header and CRC included, so the whole 256-byte
             // buffer is not sent.
-            tcp.addData((byte[])msg, msg.Len);
+            tcp.addData(msg, msg.Len);
             tcp.State = 0x01;
 
             ProcessPCMSG = processFnc;
 
-            WritePrep((byte[])tcp, tcp.Len);
+            WritePrep(tcp, tcp.Len);
         }
 
         // send firmware update message to power supply
@@ -135,7 +135,7 @@ namespace BelneVan
 
             ProcessFUMSG = processFnc;
 
-            WritePrep((byte[])tcp, tcp.Len);
+            WritePrep(tcp, tcp.Len);
         }
 
         public void CancelComm()
@@ -324,10 +324,10 @@ namespace BelneVan
                     PCTCPMsg pct = new PCTCPMsg();
 
                     pct.setID('S', 'W');
-                    pct.addData((byte[])msg, msg.Len);
+                    pct.addData(msg, msg.Len);
                     pct.State = 0x01;
 
-                    WritePrep((byte[])pct, pct.Len);
+                    WritePrep(pct, pct.Len);
                 }
                 else
                 {
@@ -341,8 +341,6 @@ namespace BelneVan
         public void ProcessFUPacket()
         { 
             byte[] fu_dt_out;
-            PCMsg fu_msg = new PCMsg();
-            PCMsgReceiver fu_mrec = new PCMsgReceiver();
             byte[] data;
             
             data = m_message.getData();
@@ -359,7 +357,7 @@ namespace BelneVan
                     pct.setID('F', 'U');
                     pct.addData(fu_dt_out, fu_dt_out.Length);
                     pct.State = 0x01;
-                    WritePrep((byte[])pct, pct.Len);
+                    WritePrep(pct, pct.Len);
                 }
                 else
                 {

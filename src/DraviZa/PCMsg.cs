@@ -103,7 +103,7 @@ namespace DraviZa
                     m_buffer[1] = value;
                     // m_dataCount follows Len so that Crc always points at the byte after the
                     // data.
-                    m_dataCount = (int)m_buffer[1] - 8;
+                    m_dataCount = m_buffer[1] - 8;
                 }
             }
         }
@@ -379,16 +379,13 @@ namespace DraviZa
 
         public int getLngFromIdx(int idx)
         {
-            int rval;
-
             if (idx <= ((m_buffer[1] - 7) - 4))
             {
                 // Big-endian. For example bytes 01 02 03 04 give 0x01020304.
-                rval = ((m_buffer[6 + idx] << 24)
+                return ((m_buffer[6 + idx] << 24)
                         | (m_buffer[6 + idx + 1] << 16)
                         | (m_buffer[6 + idx + 2] << 8)
                         | (m_buffer[6 + idx + 3]));
-                return rval;
             }
             else
                 return 0;
@@ -396,13 +393,10 @@ namespace DraviZa
 
         public int getIntFromIdx(int idx)
         {
-            int rval;
-
             if (idx <= ((m_buffer[1] - 7) - 2))
             {
-                rval = ((m_buffer[6 + idx] << 8)
+                return ((m_buffer[6 + idx] << 8)
                         | (m_buffer[6 + idx + 1]));
-                return rval;
             }
             else
                 return 0;
@@ -410,12 +404,9 @@ namespace DraviZa
 
         public byte getByteFromIdx(int idx)
         {
-            byte rval;
-
             if (idx <= (m_buffer[1] - 7) - 1)
             {
-                rval = (byte)(m_buffer[6 + idx]);
-                return rval;
+                return m_buffer[6 + idx];
             }
             else
                 return 0;

@@ -65,9 +65,7 @@ namespace BelneVan.Classes {
         /// throws, since Find then returns an empty array.
         /// </summary>
         public override object GetValue(string name) {
-            Control control = this.Controls.Find(name, false)[0];
-            string res = control.Text;
-            return res;
+            return this.Controls.Find(name, false)[0].Text;
         }
 
         /// <summary>

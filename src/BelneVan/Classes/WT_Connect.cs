@@ -95,14 +95,9 @@ namespace BelneVan.Classes
         /// <returns>Text of the control.</returns>
         public override object GetValue(string name)
         {
-            string retValue;
-
             // name must equal a control's Name on this page ("cbIP" or "tbPassword"). Child
             // controls are not searched, and no match makes [0] throw IndexOutOfRangeException.
-            Control ctrl = this.Controls.Find (name, false) [0];
-            retValue = ctrl.Text;
-
-            return retValue;
+            return this.Controls.Find (name, false) [0].Text;
         }
 
         /// <summary>

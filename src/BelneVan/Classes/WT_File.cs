@@ -124,8 +124,7 @@ namespace BelneVan.Classes
         {
             // Find returns an empty array when no direct child has this Name, so indexing [0]
             // throws; only tbFilePath is given a Name here.
-            Control varControl = this.Controls.Find(name, false)[0];
-            return varControl.Text;
+            return this.Controls.Find(name, false)[0].Text;
         }
 
         /// <summary>

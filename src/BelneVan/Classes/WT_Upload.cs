@@ -66,11 +66,9 @@ namespace BelneVan.Classes {
         /// </summary>
         public override object GetValue(string name) {
             if (name == "UpdateFnc") {
-                CallbackDelegate callBackDelegate = new CallbackDelegate(new FWUploader.D_UpdateProgress(UpdateProgress));
-                return callBackDelegate;
+                return new CallbackDelegate(new FWUploader.D_UpdateProgress(UpdateProgress));
             }
-            Control c = this.Controls.Find(name, false)[0];
-            return c;
+            return this.Controls.Find(name, false)[0];
         }
     }
 }

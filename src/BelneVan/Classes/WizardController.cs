@@ -184,7 +184,6 @@ namespace BelneVan.Classes {
         private bool ProcessData_Next() {
             if (wizardIndex == 1) {
                 WizardTab wt = wizardDialogs[wizardIndex - 1] as WizardTab;
-                TabControl wizardPages = wt.Parent as TabControl;
 
                 // Index 1 validates the connect page. The address goes into the recent-address
                 // list before connecting, so it is kept even when the host is unreachable.
@@ -225,7 +224,7 @@ namespace BelneVan.Classes {
                     
                     wt_result.SetValues(alObj);
                 }
-                catch (Exception ex) {
+                catch (Exception) {
                     // Any failure in this block is reported as an unreachable host and keeps the
                     // wizard on the connect page.
                     MessageBox.Show("Host at address " + bootloader.IPAddr + " is unreachable!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -235,7 +234,6 @@ namespace BelneVan.Classes {
 
             else if (wizardIndex == 2) {
                 WizardTab wt = wizardDialogs[wizardIndex - 1] as WizardTab;
-                TabControl wizardPages = wt.Parent as TabControl;
 
                 bootloader.FilePath = wt.GetValue("tbFilePath") as string;
                 // Index 2 validates the file page and fills the summary; the file is verified
@@ -261,7 +259,6 @@ namespace BelneVan.Classes {
 
             else if (wizardIndex == 3) {
                 WizardTab wt = wizardDialogs[wizardIndex] as WizardTab;
-                TabControl wizardPages = wt.Parent as TabControl;
 
                 // Index 3: entering the upload page starts the flash with that page's progress
                 // callback, and completion arrives through Wizard_UploadEnd.
@@ -271,7 +268,6 @@ namespace BelneVan.Classes {
 
             else if (wizardIndex == 4) {
                 WizardTab wt = wizardDialogs[wizardIndex] as WizardTab;
-                TabControl wizardPages = wt.Parent as TabControl;
 
                 ArrayList alObj = new ArrayList();
                 // Index 4: the results page gets the text and flag stored by Wizard_UploadEnd; a

@@ -71,9 +71,9 @@ namespace DraviZa
             { 
                 byte[] ret = new byte[248];
                 // The data length is Len minus 8, the seven header bytes plus the CRC.
-                for (int i = 0; i < (m_buffer[1] - 8); i++)
+                for (int i = 0; i < (m_buffer[(int)PWCB.PWC_LENGTH] - 8); i++)
                 { 
-                    ret[i] = m_buffer[i+7];
+                    ret[i] = m_buffer[i + (int)PWCB.PWC_DATA_START];
                 }
                 return ret;
             }
@@ -93,68 +93,68 @@ namespace DraviZa
 
         public byte Len
         {
-            get { return m_buffer[1]; }
+            get { return m_buffer[(int)PWCB.PWC_LENGTH]; }
             set
             {
                 // Values below 8 are ignored, because a frame cannot be shorter than its header
                 // and CRC.
                 if (value >= 8)
                 {
-                    m_buffer[1] = value;
+                    m_buffer[(int)PWCB.PWC_LENGTH] = value;
                     // m_dataCount follows Len so that Crc always points at the byte after the
                     // data.
-                    m_dataCount = m_buffer[1] - 8;
+                    m_dataCount = m_buffer[(int)PWCB.PWC_LENGTH] - 8;
                 }
             }
         }
 
         public byte Addr
         {
-            get { return m_buffer[2]; }
+            get { return m_buffer[(int)PWCB.PWC_ADDRESS]; }
             set 
             {
                 if ((value >= 0) && (value < 128))
-                    m_buffer[2] = value;
+                    m_buffer[(int)PWCB.PWC_ADDRESS] = value;
             }
         }
 
         public byte Id
         {
-            get { return m_buffer[3]; }
+            get { return m_buffer[(int)PWCB.PWC_ID]; }
             set 
             {
                 if ((value >= 0) && (value < 128))
-                    m_buffer[3] = value;
+                    m_buffer[(int)PWCB.PWC_ID] = value;
             }
         }
 
         public byte Stat
         {
-            get { return m_buffer[4]; }
+            get { return m_buffer[(int)PWCB.PWC_STATUS]; }
             set
             {
                 if ((value >= 0) && (value <= 2))
-                    m_buffer[4] = value;
+                    m_buffer[(int)PWCB.PWC_STATUS] = value;
             }
         }
 
         public byte Frame
         { 
-            get { return m_buffer[5]; }
+            get { return m_buffer[(int)PWCB.PWC_FRAME]; }
             set
             {
                 if (value == 1)
-                    m_buffer[5] = value; 
+                    m_buffer[(int)PWCB.PWC_FRAME] = value; 
             }
         }
 
         public byte Fnc
         {
-            get { return m_buffer[6]; }
+            get { return m_buffer[(int)PWCB.PWC_FUNCTION]; }
             set
             {
                 if(value >= 0)
-                m_buffer[6] = value; 
+                m_buffer[(int)PWCB.PWC_FUNCTION] = value; 
             }
         }
 
@@ -162,11 +162,11 @@ namespace DraviZa
         {
             // The CRC sits right after the data, at 7 + m_dataCount. Set the data length before
             // reading or writing it.
-            get { return m_buffer[m_dataCount + 7]; }
+            get { return m_buffer[m_dataCount + (int)PWCB.PWC_DATA_START]; }
             set
             {
                 if (value >= 0)
-                    m_buffer[m_dataCount + 7] = value;
+                    m_buffer[m_dataCount + (int)PWCB.PWC_DATA_START] = value;
             }
         }
         #endregion
@@ -180,10 +180,10 @@ namespace DraviZa
 
             this.m_buffer.Init<byte>(0);
 
-            m_buffer[0] = 0xff;
-            m_buffer[1] = 8;
-            m_buffer[3] = 0;
-            m_buffer[5] = 1;
+            m_buffer[(int)PWCB.PWC_HEADER] = 0xff;
+            m_buffer[(int)PWCB.PWC_LENGTH] = 8;
+            m_buffer[(int)PWCB.PWC_ID] = 0;
+            m_buffer[(int)PWCB.PWC_FRAME] = 1;
         }
         #endregion
 
@@ -193,34 +193,34 @@ namespace DraviZa
             // Each Append moves the data end and Len forward together. Appending after the CRC has
             // been set leaves a stale CRC, so call SetCRC again. There is no bounds check: going
             // past 248 data bytes throws.
-            m_buffer[7 + m_dataCount++] = val;
-            m_buffer[1]++;
+            m_buffer[(int)PWCB.PWC_DATA_START + m_dataCount++] = val;
+            m_buffer[(int)PWCB.PWC_LENGTH]++;
         }
 
         public void AppendData(byte[] val)
         {
             for (int i = 0; i < val.Length; i++)
             {
-                m_buffer[7 + m_dataCount++] = val[i];
-                m_buffer[1]++;
+                m_buffer[(int)PWCB.PWC_DATA_START + m_dataCount++] = val[i];
+                m_buffer[(int)PWCB.PWC_LENGTH]++;
             }
         }
 
         public void AppendData(Int16 val)
         {
             // Multi-byte values are written big-endian. For example 0x1234 becomes 0x12 then 0x34.
-            m_buffer[7 + m_dataCount++] = (byte)(val >> 8 & 0xFF);
-            m_buffer[7 + m_dataCount++] = (byte)(val & 0xFF);
-            m_buffer[1] += 2;
+            m_buffer[(int)PWCB.PWC_DATA_START + m_dataCount++] = (byte)(val >> 8 & 0xFF);
+            m_buffer[(int)PWCB.PWC_DATA_START + m_dataCount++] = (byte)(val & 0xFF);
+            m_buffer[(int)PWCB.PWC_LENGTH] += 2;
         }
 
         public void AppendData(int val)
         {
-            m_buffer[7 + m_dataCount++] = (byte)(val >> 24 & 0xFF);
-            m_buffer[7 + m_dataCount++] = (byte)(val >> 16 & 0xFF);
-            m_buffer[7 + m_dataCount++] = (byte)(val >> 8 & 0xFF);
-            m_buffer[7 + m_dataCount++] = (byte)(val & 0xFF);
-            m_buffer[1] += 4;
+            m_buffer[(int)PWCB.PWC_DATA_START + m_dataCount++] = (byte)(val >> 24 & 0xFF);
+            m_buffer[(int)PWCB.PWC_DATA_START + m_dataCount++] = (byte)(val >> 16 & 0xFF);
+            m_buffer[(int)PWCB.PWC_DATA_START + m_dataCount++] = (byte)(val >> 8 & 0xFF);
+            m_buffer[(int)PWCB.PWC_DATA_START + m_dataCount++] = (byte)(val & 0xFF);
+            m_buffer[(int)PWCB.PWC_LENGTH] += 4;
         }
 
         public void AppendStrData(string str, int max_str_len)
@@ -238,7 +238,7 @@ namespace DraviZa
             Encoding.ASCII.GetBytes(str, 0, i, m_buffer, 7 + m_dataCount);
 
             m_dataCount += i;
-            m_buffer[1] += (byte)i;
+            m_buffer[(int)PWCB.PWC_LENGTH] += (byte)i;
         }
 
         /// <summary>
@@ -249,7 +249,7 @@ namespace DraviZa
         {
             if (m_tmpPos < m_dataCount)
             {
-                m_buffer[7 + m_tmpPos++] = val;
+                m_buffer[(int)PWCB.PWC_DATA_START + m_tmpPos++] = val;
             }
         }
 
@@ -259,7 +259,7 @@ namespace DraviZa
             // fewer.
             if ((count >= 0) && (count < (248 - m_dataCount)))
             {
-                m_buffer[1] += (byte)count;
+                m_buffer[(int)PWCB.PWC_LENGTH] += (byte)count;
                 m_dataCount += count;
             }
         }
@@ -267,7 +267,7 @@ namespace DraviZa
         public void SetData(byte val, int pos)
         {
             if (pos < m_dataCount)
-                m_buffer[7 + pos] = val;
+                m_buffer[(int)PWCB.PWC_DATA_START + pos] = val;
         }
 
         public void SetData(byte[] vals, int start, int count)
@@ -276,7 +276,7 @@ namespace DraviZa
             {
                 for (int i = 0; i < count; i++)
                 {
-                    m_buffer[7 + start + i] = vals[i];
+                    m_buffer[(int)PWCB.PWC_DATA_START + start + i] = vals[i];
                 }
             }
         }
@@ -285,12 +285,12 @@ namespace DraviZa
         {
             for (int i = 0; i < count; i++)
             {
-                m_buffer[7 + i] = vals[i];
+                m_buffer[(int)PWCB.PWC_DATA_START + i] = vals[i];
             }
 
             // Replaces all the data, sets Len to count+8 and recomputes the CRC. For example 3
             // bytes give Len=11 and the CRC at [10].
-            m_buffer[1] = (byte)(count + 8);
+            m_buffer[(int)PWCB.PWC_LENGTH] = (byte)(count + 8);
             m_dataCount = count;
 
             this.Crc = this.CalcCRC();
@@ -325,7 +325,7 @@ namespace DraviZa
         {
             int sum = 0;
 
-            for (int i = 0; i < m_buffer[1] - 1; i++)
+            for (int i = 0; i < m_buffer[(int)PWCB.PWC_LENGTH] - 1; i++)
             {
                 sum += m_buffer[i];
             }
@@ -364,12 +364,12 @@ namespace DraviZa
         {
             byte[] rval = new byte[248];
 
-            if (idx < (m_buffer[1] - 7))
+            if (idx < (m_buffer[(int)PWCB.PWC_LENGTH] - 7))
             {
                 // The copy runs up to and including the CRC byte.
-                for (int i = 0; i < (m_buffer[1] - 7) - idx; i++)
+                for (int i = 0; i < (m_buffer[(int)PWCB.PWC_LENGTH] - 7) - idx; i++)
                 {
-                    rval[i] = m_buffer[i + 6 + idx];
+                    rval[i] = m_buffer[i + (int)PWCB.PWC_FUNCTION + idx];
                 }
                 return rval;
             }
@@ -379,13 +379,13 @@ namespace DraviZa
 
         public int getLngFromIdx(int idx)
         {
-            if (idx <= ((m_buffer[1] - 7) - 4))
+            if (idx <= ((m_buffer[(int)PWCB.PWC_LENGTH] - 7) - 4))
             {
                 // Big-endian. For example bytes 01 02 03 04 give 0x01020304.
-                return ((m_buffer[6 + idx] << 24)
-                        | (m_buffer[6 + idx + 1] << 16)
-                        | (m_buffer[6 + idx + 2] << 8)
-                        | (m_buffer[6 + idx + 3]));
+                return ((m_buffer[(int)PWCB.PWC_FUNCTION + idx] << 24)
+                        | (m_buffer[(int)PWCB.PWC_FUNCTION + idx + 1] << 16)
+                        | (m_buffer[(int)PWCB.PWC_FUNCTION + idx + 2] << 8)
+                        | (m_buffer[(int)PWCB.PWC_FUNCTION + idx + 3]));
             }
             else
                 return 0;
@@ -393,10 +393,10 @@ namespace DraviZa
 
         public int getIntFromIdx(int idx)
         {
-            if (idx <= ((m_buffer[1] - 7) - 2))
+            if (idx <= ((m_buffer[(int)PWCB.PWC_LENGTH] - 7) - 2))
             {
-                return ((m_buffer[6 + idx] << 8)
-                        | (m_buffer[6 + idx + 1]));
+                return ((m_buffer[(int)PWCB.PWC_FUNCTION + idx] << 8)
+                        | (m_buffer[(int)PWCB.PWC_FUNCTION + idx + 1]));
             }
             else
                 return 0;
@@ -404,9 +404,9 @@ namespace DraviZa
 
         public byte getByteFromIdx(int idx)
         {
-            if (idx <= (m_buffer[1] - 7) - 1)
+            if (idx <= (m_buffer[(int)PWCB.PWC_LENGTH] - 7) - 1)
             {
-                return m_buffer[6 + idx];
+                return m_buffer[(int)PWCB.PWC_FUNCTION + idx];
             }
             else
                 return 0;
@@ -431,7 +431,7 @@ namespace DraviZa
         {
             StringBuilder buffer = new StringBuilder();
 
-            if (idx <= ((m_buffer[1] - 7) - max_len))
+            if (idx <= ((m_buffer[(int)PWCB.PWC_LENGTH] - 7) - max_len))
             {
                 byte tmp;
                 for (int i = 0; i < max_len; i++)
@@ -462,22 +462,22 @@ namespace DraviZa
             if (m_flagValid != 0)
             {
                 buffer.Append(" ");
-                buffer.Append(m_buffer[1]);
+                buffer.Append(m_buffer[(int)PWCB.PWC_LENGTH]);
                 buffer.Append(" A=");
-                buffer.Append(m_buffer[2]);
+                buffer.Append(m_buffer[(int)PWCB.PWC_ADDRESS]);
                 buffer.Append(" I=");
-                buffer.Append(m_buffer[3]);
+                buffer.Append(m_buffer[(int)PWCB.PWC_ID]);
                 buffer.Append(" s=");
-                buffer.Append(m_buffer[4]);
+                buffer.Append(m_buffer[(int)PWCB.PWC_STATUS]);
                 buffer.Append(" f=");
-                buffer.Append(m_buffer[5]);
+                buffer.Append(m_buffer[(int)PWCB.PWC_FRAME]);
                 buffer.Append(" F=");
-                buffer.Append(m_buffer[6]);
+                buffer.Append(m_buffer[(int)PWCB.PWC_FUNCTION]);
                 buffer.Append(" [");
 
                 for (int i = 0; i < m_dataCount; i++)
                 {
-                    buffer.Append(m_buffer[i + 7]);
+                    buffer.Append(m_buffer[i + (int)PWCB.PWC_DATA_START]);
                     if (i < (m_dataCount - 1))
                     {
                         buffer.Append(" ");

@@ -213,6 +213,7 @@ namespace BelneVan.Classes {
                     // A controller that gives none within 5 s is shown without it.
                     DateTime timeout = DateTime.Now.AddSeconds(5);
                     while(res && String.IsNullOrEmpty(bootloader.SerialID) && DateTime.Now < timeout) {
+                        System.Threading.Thread.Sleep(1);
                     }
                     res = bootloader.StartBootloaderNET();
                         // The receiving page reads these items by position: version with serial,
